@@ -11,7 +11,6 @@ using System.Windows.Media;
 using Branevan.Models;
 using Branevan.Managers;
 using sP2PLib;
-using sP2PLib.Dispatch;
 using System.Windows.Threading;
 using Branevan.Notifications;
 using Branevan.Dialogs;
@@ -376,7 +375,8 @@ namespace Branevan
 
                 #region Enter
                 case Key.Return:
-                    if (!ShowDevicesList && !ShowLatest)
+                    // Enter in the search box searches (its KeyUp), so it opens nothing here.
+                    if (!ShowDevicesList && !ShowLatest && !_searchBox.IsFocused)
                     {
                         if (SelectionManager.Instance.Count() == 1)
                         {
@@ -1059,8 +1059,6 @@ namespace Branevan
             {
                 EventManager.Instance.ShowGallery();
             }
-
-            ActionBar.CreateFolder.Show.Begin();
         } 
         #endregion
 
@@ -1102,8 +1100,12 @@ namespace Branevan
                 EventManager.Instance.ShowGallery();
             }
 
-            ActionBar.Presentation.Show.Begin();
-            ActionBar.CreateFolder.Show.Begin();
+            // Like RedrawPhotosGrid, both stay hidden on the drive list.
+            if (Global.CurrentPath != "")
+            {
+                ActionBar.Presentation.Show.Begin();
+                ActionBar.CreateFolder.Show.Begin();
+            }
             // Paste is shown again only if the clipboard still holds files.
             ActionBar.ClipboardChanged();
         }

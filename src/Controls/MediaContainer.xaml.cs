@@ -1,10 +1,8 @@
 namespace Branevan.Controls
 {
-    using DeskUtils.Windows.KeybdMouse;
     using Branevan.Managers;
     using Branevan.Models;
     using Branevan.Utils;
-    using Branevan.ViewModels;
     using System;
     using System.Windows;
     using System.Windows.Controls;
@@ -249,6 +247,8 @@ namespace Branevan.Controls
         {
             LoadAnimationStory = this.FindResource("LoadingAnimationStoryboard") as Storyboard;
             LoadAnimationStory.Begin(this, true);
+            // A picture still loading would cover the video once done, so it is stopped too.
+            try { LoadingThread?.Abort(); } catch { }
             Video.Source = new Uri(file.Path, UriKind.Absolute);
             
             // With LoadedBehavior Manual, nothing plays until Play is called. MediaOpened hides

@@ -131,6 +131,7 @@ namespace Branevan.Dialogs
             Managers.EventManager.Instance.Decrypt(arguments.Files.Count);
             this.Dispatcher.Invoke(new Action(delegate
                 {
+                    Result = ResultType.OK;
                     if (error > 0)
                         MessageDialog.ShowWarning(this.FindString(LocalMessages.DoneBut), this.FindString(LocalMessages.SomeOfTheFilesWereNotDecrypted).FormatWith(error));
                     else

@@ -134,6 +134,7 @@ namespace Branevan.Dialogs
             // Invoke blocks the worker until the info dialog is dismissed and the window closes.
             this.Dispatcher.Invoke(new Action(()=>
             {
+                Result = ResultType.OK;
                 MessageDialog.ShowInfo(this.FindString(LocalMessages.Done), this.FindString(LocalMessages.YourFilesWereEncrypted));
                 this.Close();
             }));

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
-using Branevan.TakeoverWindows;
 
 namespace Branevan.Managers
 {

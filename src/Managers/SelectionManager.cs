@@ -4,6 +4,7 @@ using Branevan.Extensions;
 using System.Linq;
 using Branevan.Models;
 using Branevan.Utils;
+using Branevan.Transfer;
 using System.Windows.Input;
 using System.Windows.Controls;
 
@@ -85,9 +86,10 @@ namespace Branevan.Managers
             LastSelected = element;
 
             element.Selected = true;
-            _selection.Add(element);
+            // An item already in the set is not counted again.
+            bool added = _selection.Add(element);
 
-            if (element is ThumbControl)
+            if (added && element is ThumbControl)
             {
                 ThumbControl thumb = element as ThumbControl;
                 FileData element_data = thumb.MediaData;
@@ -112,7 +114,7 @@ namespace Branevan.Managers
                     mediaCount++;
                 }
             }
-            else if (element is Folder)
+            else if (added && element is Folder)
             {
                 folderCount++;
             }
@@ -206,18 +208,11 @@ namespace Branevan.Managers
 
         public void Remove(ISelectable element)
         {
-            // When the anchor is removed, it moves to the last item in sort order, or to null if
-            // the set is empty. This is chosen before the element leaves the set.
+            // When the anchor is removed, it moves to the last other item in sort order, or to
+            // null if no other item is left.
             if (this.LastSelected != null && element.Path == this.LastSelected.Path)
             {
-                if (_selection.Count == 0)
-                {
-                    this.LastSelected = null;
-                }
-                else
-                {
-                    this.LastSelected = _selection.Last();
-                }
+                this.LastSelected = _selection.LastOrDefault(p => p.Path != element.Path);
             }
 
             if (element is ThumbControl)

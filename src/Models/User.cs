@@ -9,6 +9,7 @@ using Branevan.Extensions;
 using System.Net.Sockets;
 using Branevan.Exceptions;
 using System.Globalization;
+using EventManager = Branevan.Managers.EventManager;
 
 namespace Branevan.Models
 {

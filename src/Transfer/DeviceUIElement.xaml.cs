@@ -50,12 +50,12 @@ namespace Branevan.Transfer
                     case DeviceState.ONLINE:
                         StatusCircle.Foreground = (SolidColorBrush)FindResource("ConnectedColor");
                         StatusCircle.Tag = "Online";
-                        (FindResource("ShowOnline") as System.Windows.Media.Animation.Storyboard).Begin();
+                        (FindResource("ShowOnline") as System.Windows.Media.Animation.Storyboard).Begin(this);
                         break;
                     case DeviceState.OFFLINE:
                         StatusCircle.Foreground = (SolidColorBrush)FindResource("OfflineColor");
                         StatusCircle.Tag = "Offline";
-                        (FindResource("ShowOffline") as System.Windows.Media.Animation.Storyboard).Begin();
+                        (FindResource("ShowOffline") as System.Windows.Media.Animation.Storyboard).Begin(this);
                         break;
                     case DeviceState.TRANSFERRING:
                         StatusCircle.Foreground = (SolidColorBrush)FindResource("ReceivingColor");
@@ -308,7 +308,7 @@ namespace Branevan.Transfer
                         User.LocalUser.SendDeviceChanged(device.UID.ToByteArray());
                     }
                 })) { IsBackground = true }.Start();
-            DeviceName.Text = device.Alias;
+            DeviceName.Text = input;
             HideRenameInput();
         }
 
@@ -342,6 +342,23 @@ namespace Branevan.Transfer
                     e.Handled = true;
                     break;
             }
+        }
+
+        private void ButtonShowInfo_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            bool show = DeviceInfoHolder.Visibility != Visibility.Visible;
+            DeviceInfoHolder.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+            DeviceInfoHolder.Opacity = show ? 1 : 0;
+        }
+
+        private void ButtonRemove_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DeleteConfirmHolder.Visibility = Visibility.Visible;
+        }
+
+        private void DeleteCancel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DeleteConfirmHolder.Visibility = Visibility.Collapsed;
         }
 
         private void DeleteAccept_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -379,6 +379,9 @@ namespace Branevan.Transfer
 
         private void ConnectionManager_onPeerQueryResponse(List<Peer> FoundPeers, bool Completed, Guid QueryTransactionID, int Page, int PageLimit, int TotalPeers)
         {
+            if (User.LocalUser == null)
+                return;
+
             // FirstHookUp stays at MinValue until the first time any peer is found, and it is
             // saved only that once.
             if (FoundPeers.Count > 0 && User.LocalUser.FirstHookUp == DateTime.MinValue)
@@ -425,9 +428,9 @@ namespace Branevan.Transfer
 
                             // A SENDER coming online replaces the "no mobile device" panel with
                             // the status panel.
-                            if (NoDeviceFoundPanel.Visibility == Visibility.Visible && device.Type == DeviceType.SENDER)
+                            if (device.Type == DeviceType.SENDER)
                             {
-                                this.Dispatcher.Invoke(new Action(() => { ShowPanel(StatusPanel); }));
+                                this.Dispatcher.Invoke(new Action(() => { if (NoDeviceFoundPanel.Visibility == Visibility.Visible) ShowPanel(StatusPanel); }));
                             }
 
                             EventManager.Instance.DeviceOnline(device.UUID);
@@ -577,9 +580,9 @@ namespace Branevan.Transfer
                     MiniThumb thumb = new MiniThumb(e.LastPicture);
                     thumb.onCompleted += new MiniThumb.OnCompleted(MiniThumb_AnimationCompleted);
 
-                    // Each existing thumbnail moves the new one 30 left. For example, with Width
+                    // Each existing thumbnail moves the new one 30 left. For example, with ActualWidth
                     // 300 and 2 children, marginLeft is 240 and the thumb's left margin is 210.
-                    double marginLeft = this.Width - (LatestTransferred.Children.Count * 30);
+                    double marginLeft = this.ActualWidth - (LatestTransferred.Children.Count * 30);
 
                     thumb.Margin = new Thickness(marginLeft - 30, 0, 0, 0);
                     LatestTransferred.Children.Add(thumb);

@@ -1,0 +1,13 @@
+namespace Branevan.Dialogs
+{
+    /// <summary>
+    /// The OK button's look with the text "Browse...", for picking a folder.
+    /// </summary>
+    public class BrowseButton : OkButton
+    {
+        public BrowseButton()
+        {
+            _text.Text = "Browse...";
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Branevan.Exceptions
+{
+    public class UserNotFoundException : Exception
+    {
+    }
+}

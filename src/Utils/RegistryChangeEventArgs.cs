@@ -1,0 +1,8 @@
+using System;
+
+namespace Branevan.Utils
+{
+    public class RegistryChangeEventArgs : EventArgs
+    {
+    }
+}
