@@ -56,7 +56,9 @@ namespace sP2PLib
         #region Session
 
         /// <summary>
-        /// Connects: starts the loopback listener and joins the network. Does nothing unless disconnected.
+        /// Starts connecting and returns, as a network connection does: the listener is started
+        /// and the network joined on a background thread, which raises the session events.
+        /// Does nothing unless disconnected.
         /// </summary>
         public void Open()
         {
@@ -67,6 +69,11 @@ namespace sP2PLib
                 Status = ConnectionManagerStatus.Connecting;
             }
             onStatusChange?.Invoke(this, Status);
+            new Thread(Connect) { IsBackground = true }.Start();
+        }
+
+        private void Connect()
+        {
             try
             {
                 listener = new TcpListener(IPAddress.Loopback, 0);
@@ -79,11 +86,20 @@ namespace sP2PLib
                 onStatusChange?.Invoke(this, Status);
                 return;
             }
+            lock (sync)
+            {
+                // Closed while connecting.
+                if (Status != ConnectionManagerStatus.Connecting)
+                {
+                    listener.Stop();
+                    return;
+                }
+            }
             LocalPeer.PublicEP = (IPEndPoint)listener.LocalEndpoint;
             var accepting = listener;
             new Thread(() => AcceptLoop(accepting)) { IsBackground = true }.Start();
-            Status = ConnectionManagerStatus.Connected;
             Hub.SetOnline(this, true);
+            Status = ConnectionManagerStatus.Connected;
             onSessionOpenSuccess?.Invoke(this);
             onStatusChange?.Invoke(this, Status);
         }

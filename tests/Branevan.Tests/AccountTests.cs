@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Branevan.Exceptions;
 using Branevan.Extensions;
 using Branevan.Managers;
@@ -52,7 +53,7 @@ namespace Branevan.Tests
             }
             finally
             {
-                SP2PManager.Instance.Open();
+                Session.Open(SP2PManager.Instance);
             }
         }
 
@@ -72,9 +73,18 @@ namespace Branevan.Tests
     /// </summary>
     internal static class Session
     {
+        /// <summary>
+        /// Opens the connection and waits until it is up; the program waits for onStatusChange.
+        /// </summary>
+        public static void Open(ConnectionManager manager)
+        {
+            manager.Open();
+            Assert.True(SpinWait.SpinUntil(() => manager.Status == ConnectionManager.ConnectionManagerStatus.Connected, TimeSpan.FromSeconds(10)));
+        }
+
         public static User SignUp(out string username, out string hash)
         {
-            SP2PManager.Instance.Open();
+            Open(SP2PManager.Instance);
             username = Guid.NewGuid().ToString("N") + "@test.example";
             hash = (username + "secret").ToSHA256();
             return User.CreateUser(username, hash);
@@ -89,7 +99,7 @@ namespace Branevan.Tests
             User user = SignUp(out string username, out string hash);
             phone = new ConnectionManager();
             phone.LocalPeer["uuid"] = Guid.NewGuid().ToString();
-            phone.Open();
+            Open(phone);
 
             var device = new Device { UUID = (string)phone.LocalPeer["uuid"], Alias = "Phone", Username = username, UserUID = user.UID, Type = DeviceType.SENDER };
             device.SaveChanges();
