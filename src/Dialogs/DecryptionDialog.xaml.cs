@@ -148,6 +148,10 @@ namespace Branevan.Dialogs
         [System.Reflection.Obfuscation(Feature = "renaming")]
         protected override void _okButton_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            // A second press while the worker runs (a double-click on OK) would start it again.
+            if (operationThread.ThreadState != ThreadState.Unstarted)
+                return;
+
             // Both checks run before the worker starts, so it always gets an existing folder and a
             // non-empty password.
             if (!Directory.Exists((string)_selectedFolder.Content))

@@ -209,6 +209,10 @@ namespace Branevan.Dialogs
         [Obfuscation(Feature = "renaming")]
         protected virtual void _okButton_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            // A second press while the worker runs (a double-click on OK) would start it again.
+            if (operationThread.ThreadState != ThreadState.Unstarted)
+                return;
+
             // Checks run in order and the first failure returns, so the worker starts only with an
             // existing folder and a non-empty, confirmed password.
             if (!Directory.Exists((string)_selectedFolder.Content))
