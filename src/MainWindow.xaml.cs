@@ -1150,7 +1150,7 @@ namespace Branevan
         #endregion
 
         #region Handling
-        private void handleFileOperation(FileOperation fileOperation)
+        internal void handleFileOperation(FileOperation fileOperation)
         {
             // A NONE operation has nothing to carry out.
             if (fileOperation.Mode == FileOperationMode.NONE)

@@ -102,12 +102,7 @@ namespace Branevan.ActionBar
         [Obfuscation(Feature = "renaming")]
         private void Paste_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            FileOperation operation = ClipboardManager.Instance.GetFileOperation();
-            if (operation.Mode == FileOperationMode.NONE)
-                return;
-
-            operation.Destination = Global.CurrentPath;
-            FileOperationDialog.HandleOperation(operation);
+            Global.MainWindow.handleFileOperation(ClipboardManager.Instance.GetFileOperation());
         }
 
         [Obfuscation(Feature = "renaming")]
