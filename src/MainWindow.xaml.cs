@@ -1087,6 +1087,7 @@ namespace Branevan
             ActionBar.Presentation.Hide.Begin();
             ActionBar.CreateFolder.Hide.Begin();
             ActionBar.Paste.Hide.Begin();
+            ActionBar.SelectionChanged();
         }
 
         void HideDevices(bool hideGallery = true)
@@ -1108,6 +1109,7 @@ namespace Branevan
             }
             // Paste is shown again only if the clipboard still holds files.
             ActionBar.ClipboardChanged();
+            ActionBar.SelectionChanged();
         }
 
         private void hideDevices_Completed(object sender, EventArgs e)

@@ -35,7 +35,7 @@ namespace Branevan.ActionBar
             MouseLeftButtonUp += (sender, e) => e.Handled = true;
 
             // The selection may change on a loading thread.
-            SelectionManager.Instance.onChanged += (sender, e) => Dispatcher.BeginInvoke(new Action(selectionChanged));
+            SelectionManager.Instance.onChanged += (sender, e) => Dispatcher.BeginInvoke(new Action(SelectionChanged));
         }
 
         /// <summary>
@@ -48,10 +48,13 @@ namespace Branevan.ActionBar
             showIf(folder && Clipboard.ContainsFileDropList(), Paste.Width, BIG_WIDTH, Paste.Show, Paste.Hide);
         }
 
-        private void selectionChanged()
+        /// <summary>
+        /// Shows Delete, Encrypt and Decrypt by the selection, in a folder of the gallery only.
+        /// </summary>
+        public void SelectionChanged()
         {
             SelectionManager selection = SelectionManager.Instance;
-            bool gallery = !Global.MainWindow.ShowLatest;
+            bool gallery = !Global.MainWindow.ShowLatest && !Global.MainWindow.ShowDevicesList;
 
             showIf(gallery && (selection.HasFileSelected() || selection.HasFolderSelected()), Delete.Width, WIDTH, Delete.Show, Delete.Hide);
             showIf(gallery && selection.OnlyPicturesSelected(), Encrypt.Width, WIDTH, Encrypt.Show, Encrypt.Hide);
@@ -83,7 +86,7 @@ namespace Branevan.ActionBar
         [Obfuscation(Feature = "renaming")]
         private void CreateFolder_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            string name = InputDialog.Show("New folder", this.FindString(LocalMessages.NewFolderName));
+            string name = InputDialog.Show(this.FindString(LocalMessages.NewFolder), this.FindString(LocalMessages.NewFolderName));
             if (string.IsNullOrWhiteSpace(name))
                 return;
 

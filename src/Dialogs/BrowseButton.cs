@@ -1,3 +1,6 @@
+using Branevan.Extensions;
+using Branevan.Localization;
+
 namespace Branevan.Dialogs
 {
     /// <summary>
@@ -7,7 +10,7 @@ namespace Branevan.Dialogs
     {
         public BrowseButton()
         {
-            _text.Text = "Browse...";
+            _text.Text = this.FindString(LocalMessages.Browse);
         }
     }
 }

@@ -1,3 +1,6 @@
+using Branevan.Extensions;
+using Branevan.Localization;
+
 namespace Branevan.Dialogs
 {
     /// <summary>
@@ -7,7 +10,7 @@ namespace Branevan.Dialogs
     {
         public CancelButton()
         {
-            _text.Text = "Cancel";
+            _text.Text = this.FindString(LocalMessages.Cancel);
         }
     }
 }

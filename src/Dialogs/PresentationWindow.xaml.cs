@@ -5,6 +5,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Branevan.Controls;
+using Branevan.Extensions;
+using Branevan.Localization;
 using Branevan.Managers;
 using Branevan.Models;
 using Branevan.Utils;
@@ -69,7 +71,7 @@ namespace Branevan.Dialogs
                     EventManager.Instance.PausePresentation();
 
                 isPresenting = value;
-                _slideshow.Text = value ? "Pause" : "Slideshow";
+                _slideshow.Text = this.FindString(value ? LocalMessages.Pause : LocalMessages.Slideshow);
                 playVideo(value);
                 slideTimer.IsEnabled = value && !_media.IsVideo;
             }

@@ -25,7 +25,7 @@ namespace Branevan.Dialogs
             this.signUp = signUp;
             if (signUp)
             {
-                Title = _title.Text = "Create an account";
+                Title = _title.Text = this.FindString(LocalMessages.CreateAnAccount);
                 _confirmPanel.Visibility = Visibility.Visible;
                 _confirmPassword.Password = password;
             }

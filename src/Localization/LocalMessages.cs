@@ -9,6 +9,8 @@ namespace Branevan.Localization
         public const string About = "About";
         public const string AutoSigningIn = "AutoSigningIn";
         public const string Branevan = "Branevan";
+        public const string Browse = "Browse";
+        public const string Cancel = "Cancel";
         public const string CheckingUpdate = "CheckingUpdate";
         public const string CheckingUpdater = "CheckingUpdater";
         public const string CouldNotDecrypt = "CouldNotDecrypt";
@@ -16,6 +18,7 @@ namespace Branevan.Localization
         public const string CouldNotDecryptOne = "CouldNotDecryptOne";
         public const string CouldNotDecryptThree = "CouldNotDecryptThree";
         public const string CouldNotDecryptTwo = "CouldNotDecryptTwo";
+        public const string CreateAnAccount = "CreateAnAccount";
         public const string CreatingUserAccount = "CreatingUserAccount";
         public const string DecryptTitle = "DecryptTitle";
         public const string DecryptTitleFour = "DecryptTitleFour";
@@ -48,13 +51,17 @@ namespace Branevan.Localization
         public const string Error = "Error";
         public const string ExitConfirm = "ExitConfirm";
         public const string ExitTitle = "ExitTitle";
+        public const string FromDevice = "FromDevice";
         public const string Gallery = "Gallery";
         public const string Home = "Home";
         public const string InstallBranevanMobile = "InstallBranevanMobile";
         public const string LastTransferredFiles = "LastTransferredFiles";
         public const string LogOut = "LogOut";
         public const string NewFileName = "NewFileName";
+        public const string NewFolder = "NewFolder";
         public const string NewFolderName = "NewFolderName";
+        public const string NewPhoto = "NewPhoto";
+        public const string NewPhotos = "NewPhotos";
         public const string NoConnection = "NoConnection";
         public const string NoMobileDeviceFound = "NoMobileDeviceFound";
         public const string NoPhotos = "NoPhotos";
@@ -68,6 +75,7 @@ namespace Branevan.Localization
         public const string PasswordNotSet = "PasswordNotSet";
         public const string PasswordsDoNotMatch = "PasswordsDoNotMatch";
         public const string PasswordsDoNotMatchTitle = "PasswordsDoNotMatchTitle";
+        public const string Pause = "Pause";
         public const string PleaseRestart = "PleaseRestart";
         public const string PleaseRestartToUpdate = "PleaseRestartToUpdate";
         public const string Receiving = "Receiving";
@@ -78,6 +86,7 @@ namespace Branevan.Localization
         public const string SelectDestinationFolderForEncryption = "SelectDestinationFolderForEncryption";
         public const string Settings = "Settings";
         public const string SigningIn = "SigningIn";
+        public const string Slideshow = "Slideshow";
         public const string SomeOfTheFilesWereNotDecrypted = "SomeOfTheFilesWereNotDecrypted";
         public const string Support = "Support";
         public const string UpdateIncorrect = "UpdateIncorrect";

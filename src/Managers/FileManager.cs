@@ -60,12 +60,7 @@ namespace Branevan.Managers
         /// </summary>
         public void GetMediaAsync(object transactionID)
         {
-            GetMediaAsync(transactionID, Global.MainWindow.SearchPhrase);
-        }
-
-        internal void GetMediaAsync(object transactionID, string searchPhrase)
-        {
-            string path = Global.CurrentPath;
+            string path = Global.CurrentPath, searchPhrase = Global.MainWindow.SearchPhrase;
             ThreadPool.QueueUserWorkItem(s => GetFilesCompleted.RaiseEvent(this,
                 new GetFilesCompletedArgs { TransactionID = transactionID, Files = GetMedia(path, searchPhrase) }));
         }
@@ -145,12 +140,23 @@ namespace Branevan.Managers
 
         /// <summary>
         /// The item stays in its folder; a taken name gives a free one, the same name does nothing.
+        /// A change of letter case only goes through a temporary name, since Windows sees the new
+        /// name as taken by the item itself.
         /// </summary>
         private void rename(string path, string newName, Action<string, string> move)
         {
             string folder = Path.GetDirectoryName(path);
-            if (Path.Combine(folder, newName) != path)
+            string target = Path.Combine(folder, newName);
+            if (target != path)
+            {
+                if (string.Equals(target, path, StringComparison.OrdinalIgnoreCase))
+                {
+                    string temporary = Path.Combine(folder, Guid.NewGuid().ToString());
+                    move(path, temporary);
+                    path = temporary;
+                }
                 move(path, FindNextAvaiableFileName(newName, folder));
+            }
 
             EventManager.Instance.Rename();
         }

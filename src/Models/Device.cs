@@ -185,7 +185,10 @@ namespace Branevan.Models
             }
         }
 
-        public DeviceState State { get { return peer == null ? DeviceState.OFFLINE : DeviceState.ONLINE; } }
+        /// <summary>
+        /// TRANSFERRING while photos are received from the device.
+        /// </summary>
+        public DeviceState State { get { return peer == null ? DeviceState.OFFLINE : receiving ? DeviceState.TRANSFERRING : DeviceState.ONLINE; } }
 
         /// <summary>
         /// The file the device's UserBackground message is written to.
@@ -215,9 +218,13 @@ namespace Branevan.Models
             SP2PManager.Instance.VNIndexManager.SaveObject(deviceObject);
         }
 
+        /// <summary>
+        /// Takes the record read again from the index; the tile shows its count of files waiting.
+        /// </summary>
         public void SetObject(VObject obj)
         {
             VObject = obj;
+            PicturesToTransferChanged.RaiseEvent(this, new PicturesToTransferChangedArgs { PicturesToTransfer = PicturesToTransfer });
         }
 
         public void Rename(string alias)

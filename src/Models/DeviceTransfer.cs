@@ -31,6 +31,8 @@ namespace Branevan.Models
         /// </summary>
         private TransferData transfer;
 
+        private volatile bool receiving;
+
         /// <summary>
         /// Receives on a background thread over the socket the connection accepted for this
         /// transaction.
@@ -59,6 +61,7 @@ namespace Branevan.Models
                 return;
 
             int received = 0;
+            setReceiving(true);
             ReceivingStarted.RaiseEvent(this, EventArgs.Empty);
             TransferringStateChanged.RaiseEvent(this, new TransferringStateChangedArgs { ClientState = ClientState.RECEIVING });
             try
@@ -85,6 +88,7 @@ namespace Branevan.Models
                 EventManager.Instance.Error("Receiving photos", ex);
             }
 
+            setReceiving(false);
             ReceivingStopped.RaiseEvent(this, EventArgs.Empty);
             TransferringStateChanged.RaiseEvent(this, new TransferringStateChangedArgs { ClientState = ClientState.ONLINE });
             EventManager.Instance.PhotosReceived(received);
@@ -94,6 +98,12 @@ namespace Branevan.Models
                 SaveChanges();
             }
             catch (Exception ex) { EventManager.Instance.Error("Saving device after transfer", ex); }
+        }
+
+        private void setReceiving(bool value)
+        {
+            receiving = value;
+            StateChanged.RaiseEvent(this, new StateChangedArgs { DeviceState = State });
         }
 
         /// <summary>

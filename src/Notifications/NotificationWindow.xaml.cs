@@ -1,3 +1,5 @@
+using Branevan.Extensions;
+using Branevan.Localization;
 using Branevan.Managers;
 using Branevan.Models;
 using Branevan.Transfer;
@@ -56,13 +58,12 @@ namespace Branevan.Notifications
         private void onPictureAdded(object s, PictureAddedEventArgs e)
         {
             var device = sender;
-            string alias = device == null ? "" : "from " + device.Alias;
 
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 var bar = getBar(PhotosKey, true);
-                bar.NoOfPhotos.Text = e.Count == 1 ? "1 new photo" : e.Count + " new photos";
-                bar.DeviceName.Text = alias;
+                bar.NoOfPhotos.Text = e.Count == 1 ? this.FindString(LocalMessages.NewPhoto) : this.FindString(LocalMessages.NewPhotos).FormatWith(e.Count);
+                bar.DeviceName.Text = device == null ? "" : this.FindString(LocalMessages.FromDevice).FormatWith(device.Alias);
                 bar.Show();
             }));
         }

@@ -29,33 +29,27 @@ namespace Branevan.Tests
             string folder = MakeFolder("Trips", "Family", "beach.jpg", "Beach party.mp4", "notes.txt", "city.png");
             Global.CurrentPath = folder;
             FileManager manager = FileManager.Instance;
-            object directoriesId = new object(), filesId = new object();
+            object directoriesId = new object();
 
             var directories = new TaskCompletionSource<GetDirectoryCompletedArgs>();
-            var files = new TaskCompletionSource<GetFilesCompletedArgs>();
             FileManager.OnGetDirectoriesCompleted onDirectories = (s, e) => directories.TrySetResult(e);
-            FileManager.OnGetFilesCompleted onFiles = (s, e) => files.TrySetResult(e);
             manager.GetDirectoriesCompleted += onDirectories;
-            manager.GetFilesCompleted += onFiles;
             try
             {
                 manager.GetDirectoriesAsync(directoriesId);
-                manager.GetMediaAsync(filesId, "");
-
                 GetDirectoryCompletedArgs d = await directories.Task.WaitAsync(TimeSpan.FromSeconds(10));
-                GetFilesCompletedArgs f = await files.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
                 Assert.Same(directoriesId, d.TransactionID);
                 Assert.Equal(new[] { "Family", "Trips" }, d.Directories.Select(x => x.Name));
-                Assert.Same(filesId, f.TransactionID);
-                Assert.Equal(new[] { "Beach party.mp4", "beach.jpg", "city.png" }, f.Files.Select(x => x.Name));
-                Assert.Equal(new[] { FileType.VIDEO, FileType.PICTURE, FileType.PICTURE }, f.Files.Select(x => x.FileType));
             }
             finally
             {
                 manager.GetDirectoriesCompleted -= onDirectories;
-                manager.GetFilesCompleted -= onFiles;
             }
+
+            var files = manager.GetMedia(folder, "");
+            Assert.Equal(new[] { "Beach party.mp4", "beach.jpg", "city.png" }, files.Select(x => x.Name));
+            Assert.Equal(new[] { FileType.VIDEO, FileType.PICTURE, FileType.PICTURE }, files.Select(x => x.FileType));
         }
 
         [Fact]

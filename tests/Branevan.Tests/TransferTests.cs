@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Hashing;
 using System.Linq;
@@ -36,6 +37,7 @@ namespace Branevan.Tests
                 Assert.Equal(ResponseMessages.COMPLETED, phone.Send(Second).response);
                 phone.Finish();
                 transferred = phone.Device.TransferredImages;
+                Assert.Equal(new[] { DeviceState.ONLINE, DeviceState.TRANSFERRING, DeviceState.ONLINE }, phone.States);
             }
 
             string a = Path.Combine(store, "a.jpg"), b = Path.Combine(store, "b.jpg");
@@ -112,11 +114,17 @@ namespace Branevan.Tests
 
         public Device Device { get; }
 
+        /// <summary>
+        /// The states the device reported, in order.
+        /// </summary>
+        public List<DeviceState> States { get; } = new List<DeviceState>();
+
         public TestPhone()
         {
             user = Session.SignUpWithPhone(out peer);
             Device = user.Devices.Single(d => d.UUID == (string)peer.LocalPeer["uuid"]);
             Device.ReceivingStopped += (s, e) => stopped.Set();
+            Device.StateChanged += (s, e) => States.Add(e.DeviceState);
             SP2PManager.Instance.onPeerAccepted += accepted;
 
             client.Connect(SP2PManager.Instance.LocalPeer.PublicEP);
