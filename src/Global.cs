@@ -1,7 +1,6 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
 using Branevan.Controls;
+using Branevan.Extensions;
 using Branevan.Managers;
 using Branevan.Notifications;
 
@@ -61,13 +60,7 @@ namespace Branevan
         /// </summary>
         public static byte[] HashPassword(string password)
         {
-            if (password == null)
-                return null;
-
-            using (SHA256 sha = SHA256.Create())
-            {
-                return sha.ComputeHash(Encoding.UTF8.GetBytes(password));
-            }
+            return password == null ? null : password.GetSHA256();
         }
     }
 }

@@ -166,7 +166,7 @@ namespace sP2PLib
             target.onReceiveInstantMessage?.Invoke(LocalPeer.UID, Guid.Empty, Guid.NewGuid(), messageType, data);
         }
 
-        private void CheckConnected()
+        internal void CheckConnected()
         {
             if (Status != ConnectionManagerStatus.Connected)
                 throw new sP2PException(sP2PException.Unreachable);

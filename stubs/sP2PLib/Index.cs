@@ -116,8 +116,7 @@ namespace sP2PLib
         /// </summary>
         private T Use<T>(bool save, Func<IndexData, T> action)
         {
-            if (manager.Status != ConnectionManager.ConnectionManagerStatus.Connected)
-                throw new sP2PException(sP2PException.Unreachable);
+            manager.CheckConnected();
             return IndexData.Use(save, action);
         }
     }
