@@ -15,9 +15,9 @@ namespace Branevan.Dialogs
     {
         private static readonly Dictionary<FileOperationMode, string> Titles = new Dictionary<FileOperationMode, string>
         {
-            { FileOperationMode.COPY, "Copying {0} items..." },
-            { FileOperationMode.MOVE, "Moving {0} items..." },
-            { FileOperationMode.DELETE, "Deleting {0} items..." }
+            { FileOperationMode.COPY, LocalMessages.CopyingItems },
+            { FileOperationMode.MOVE, LocalMessages.MovingItems },
+            { FileOperationMode.DELETE, LocalMessages.DeletingItems }
         };
 
         private readonly FileOperation operation;
@@ -29,7 +29,7 @@ namespace Branevan.Dialogs
             MessageDialog.SetOwner(this);
 
             this.operation = operation;
-            Title = _title.Text = Titles[operation.Mode].FormatWith(operation.Paths.Length);
+            Title = _title.Text = this.FindString(Titles[operation.Mode]).FormatWith(operation.Paths.Length);
             Progress.Maximum = operation.Paths.Length;
 
             // The window stays until the worker is done.

@@ -6,6 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using Branevan.Extensions;
+using Branevan.Localization;
 
 namespace Branevan.Dialogs
 {
@@ -17,10 +19,10 @@ namespace Branevan.Dialogs
     {
         private static readonly Dictionary<ResultType, string> ButtonTexts = new Dictionary<ResultType, string>
         {
-            { ResultType.OK, "OK" },
-            { ResultType.YES, "Yes" },
-            { ResultType.NO, "No" },
-            { ResultType.HIDE, "Hide" }
+            { ResultType.OK, LocalMessages.Ok },
+            { ResultType.YES, LocalMessages.Yes },
+            { ResultType.NO, LocalMessages.No },
+            { ResultType.HIDE, LocalMessages.Hide }
         };
 
         private ResultType result;
@@ -39,7 +41,7 @@ namespace Branevan.Dialogs
             // and of closing the window.
             foreach (var answer in answers)
             {
-                var button = new Button { Content = ButtonTexts[answer], MinWidth = 75, Margin = new Thickness(5, 0, 0, 0), IsDefault = answer == answers[0] };
+                var button = new Button { Content = this.FindString(ButtonTexts[answer]), MinWidth = 75, Margin = new Thickness(5, 0, 0, 0), IsDefault = answer == answers[0] };
                 button.Click += (s, e) =>
                 {
                     result = answer;

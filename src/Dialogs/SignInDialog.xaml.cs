@@ -69,7 +69,7 @@ namespace Branevan.Dialogs
 
             if (!DataChecks.CheckEmail(username))
             {
-                MessageDialog.ShowError("Wrong e-mail", "Please enter a valid e-mail address.");
+                MessageDialog.ShowError(this.FindString(LocalMessages.WrongEmailTitle), this.FindString(LocalMessages.WrongEmail));
                 return;
             }
 

@@ -1,4 +1,6 @@
 using Branevan.Dialogs;
+using Branevan.Extensions;
+using Branevan.Localization;
 using Branevan.Managers;
 using System;
 using System.Reflection;
@@ -28,7 +30,7 @@ namespace Branevan.WelcomeTour
             for (int i = 0; i < _pages.Children.Count; i++)
                 _pages.Children[i].Visibility = i == index ? Visibility.Visible : Visibility.Hidden;
 
-            _next.Content = index == _pages.Children.Count - 1 ? "Finish" : "Next";
+            _next.Content = this.FindString(index == _pages.Children.Count - 1 ? LocalMessages.Finish : LocalMessages.Next);
 
             var em = EventManager.Instance;
             new Action[] { em.Tutorial1, em.Tutorial2, em.Tutorial3, em.Tutorial4 }[index]();
