@@ -65,69 +65,75 @@ namespace Branevan.Dialogs
             int i = 0,
                 error = 0;
 
-            foreach (FileData file in arguments.Files)
+            try
             {
-                plainData = aes.DecryptBranevanPrivate(System.IO.File.ReadAllBytes(file.Path));
-                extension = getExtension(plainData);
-                // An empty extension means the decrypted bytes matched no known file type. The
-                // file counts as not decrypted and is skipped, but progress still advances.
-                if (extension == "")
+                foreach (FileData file in arguments.Files)
                 {
-                    ++error;
-                    ++i;
-                    // This runs on the worker thread, so UI elements are updated through the
-                    // dispatcher. Invoke waits, so the label reads the current error count.
-                    _container.Dispatcher.Invoke(new Action(delegate
+                    plainData = aes.DecryptBranevanPrivate(System.IO.File.ReadAllBytes(file.Path));
+                    extension = getExtension(plainData);
+                    // An empty extension means the decrypted bytes matched no known file type. The
+                    // file counts as not decrypted and is skipped, but progress still advances.
+                    if (extension == "")
                     {
-                        if (error == 1)
-                            errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptOne);
-                        else if (error == 2)
-                            errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptTwo);
-                        else if (error == 3)
-                            errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptThree);
-                        else if (error == 4)
-                            errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptFour);
-                        else
-                            errorLabel.Content = string.Format(this.FindString(LocalMessages.CouldNotDecrypt), error);
-                        errorLabel.Visibility = Visibility.Visible;
-                    }));
+                        ++error;
+                        ++i;
+                        // This runs on the worker thread, so UI elements are updated through the
+                        // dispatcher. Invoke waits, so the label reads the current error count.
+                        _container.Dispatcher.Invoke(new Action(delegate
+                        {
+                            if (error == 1)
+                                errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptOne);
+                            else if (error == 2)
+                                errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptTwo);
+                            else if (error == 3)
+                                errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptThree);
+                            else if (error == 4)
+                                errorLabel.Content = this.FindString(LocalMessages.CouldNotDecryptFour);
+                            else
+                                errorLabel.Content = string.Format(this.FindString(LocalMessages.CouldNotDecrypt), error);
+                            errorLabel.Visibility = Visibility.Visible;
+                        }));
 
+                        if (files.Count > 0)
+                            Progress.Dispatcher.Invoke(new Action(delegate
+                            {
+                                // Percentage of files handled, e.g. 3 of 8 gives 37.5.
+                                Progress.Value = (double)i / (double)files.Count * 100;
+                            }));
+                        continue;
+                    }
+
+                    // Keeps the source name up to its last dot and appends the detected type. If "jpg"
+                    // is detected, "a.b.enc" becomes "a.b.jpg", and "a" becomes "a.jpg".
+                    destinationFilename = Path.GetFileNameWithoutExtension(file.Name) + "." + extension;
+                    destinationPath = Path.Combine(arguments.Destination, destinationFilename);
+
+                    // Without overwrite, a free name is picked in the destination. Otherwise
+                    // WriteAllBytes replaces any existing file.
+                    if (!arguments.Overwrite)
+                        destinationPath = FileManager.Instance.FindNextAvaiableFileName(destinationFilename, arguments.Destination);
+
+                    System.IO.File.WriteAllBytes(destinationPath, plainData);
+
+                    // The source is removed only after its decrypted copy is written. Failed files
+                    // skip this step and are never deleted.
+                    if (arguments.Delete)
+                        System.IO.File.Delete(file.Path);
+                    ++i;
                     if (files.Count > 0)
                         Progress.Dispatcher.Invoke(new Action(delegate
                         {
-                            // Percentage of files handled, e.g. 3 of 8 gives 37.5.
                             Progress.Value = (double)i / (double)files.Count * 100;
                         }));
                     continue;
                 }
-
-                // Keeps the source name up to its last dot and appends the detected type. If "jpg"
-                // is detected, "a.b.enc" becomes "a.b.jpg".
-                destinationFilename = file.Name.Substring(0, file.Name.LastIndexOf('.')) + "." + extension;
-                destinationPath = Path.Combine(arguments.Destination, destinationFilename);
-
-                // Without overwrite, a free name is picked in the destination. Otherwise
-                // WriteAllBytes replaces any existing file.
-                if (!arguments.Overwrite)
-                    destinationPath = FileManager.Instance.FindNextAvaiableFileName(destinationFilename, arguments.Destination);
-
-                System.IO.File.WriteAllBytes(destinationPath, plainData);
-
-                // The source is removed only after its decrypted copy is written. Failed files
-                // skip this step and are never deleted.
-                if (arguments.Delete)
-                    System.IO.File.Delete(file.Path);
-                ++i;
-                if (files.Count > 0)
-                    Progress.Dispatcher.Invoke(new Action(delegate
-                    {
-                        Progress.Value = (double)i / (double)files.Count * 100;
-                    }));
-                continue;
             }
-            // The AES manager is a shared instance, so the dialog's password is swapped back to
-            // the global one once all files are processed.
-            aes.SetPassword(Global.Password);
+            finally
+            {
+                // The AES manager is a shared instance, so the dialog's password is swapped back
+                // to the global one once the files are processed, or the run fails or is cancelled.
+                aes.SetPassword(Global.Password);
+            }
             Managers.EventManager.Instance.Decrypt(arguments.Files.Count);
             this.Dispatcher.Invoke(new Action(delegate
                 {
@@ -179,6 +185,7 @@ namespace Branevan.Dialogs
         {
             DecryptionDialog dialog = new DecryptionDialog(files);
             dialog.ShowDialog();
+            dialog.Dispose();
             // The photo grid is redrawn unless the dialog was cancelled.
             if (dialog.Result != ResultType.CANCEL)
             {

@@ -94,40 +94,45 @@ namespace Branevan.Dialogs
             var a = args as EncryptThreadArguments;
 
             var store = AESManager.Instance;
-            store.SetPassword(_password.Password);
+            store.SetPassword(a.Password);
 
             int count = 0;
-            foreach (var file in a.Files)
+            try
             {
-
-                byte[] data = store.EncryptBranevanPrivate(File.ReadAllBytes(file.Path));
-                // Swaps the last extension for ".fjpg": "a.b.png" becomes "a.b.fjpg". A name with
-                // no dot makes LastIndexOf return -1, and Substring then throws.
-                var name = file.Name.Substring(0, file.Name.LastIndexOf('.')) + ".fjpg";
-
-                string destination = Path.Combine(a.Destination, name);
-
-                if ( !a.Overwrite )
+                foreach (var file in a.Files)
                 {
-                    destination = fm.Instance.FindNextAvaiableFileName(name, a.Destination);
-                }
 
-                // The original is deleted only after its encrypted copy has been written, so a
-                // failed write leaves the source file in place.
-                File.WriteAllBytes(destination, data);
-                if (a.Delete)
-                {
-                    File.Delete(file.Path);
-                }
+                    byte[] data = store.EncryptBranevanPrivate(File.ReadAllBytes(file.Path));
+                    // Swaps the last extension for ".fjpg": "a.b.png" becomes "a.b.fjpg", and a name
+                    // with no dot gets it added.
+                    var name = Path.GetFileNameWithoutExtension(file.Name) + ".fjpg";
 
-                count++;
-                if (files.Count > 0)
-                    Progress.Dispatcher.Invoke(new Action(()=>Progress.Value = (double)count / (double)files.Count * 100));
+                    string destination = Path.Combine(a.Destination, name);
+
+                    if ( !a.Overwrite )
+                    {
+                        destination = fm.Instance.FindNextAvaiableFileName(name, a.Destination);
+                    }
+
+                    // The original is deleted only after its encrypted copy has been written, so a
+                    // failed write leaves the source file in place.
+                    File.WriteAllBytes(destination, data);
+                    if (a.Delete)
+                    {
+                        File.Delete(file.Path);
+                    }
+
+                    count++;
+                    if (files.Count > 0)
+                        Progress.Dispatcher.Invoke(new Action(()=>Progress.Value = (double)count / (double)files.Count * 100));
+                }
             }
-
-            // AESManager is a shared instance, so it is switched back to the application password
-            // once this batch is done.
-            store.SetPassword(Global.Password);
+            finally
+            {
+                // AESManager is a shared instance, so it is switched back to the application
+                // password once this batch ends, done, failed or cancelled.
+                store.SetPassword(Global.Password);
+            }
 
             em.Instance.Encrypt(a.Files.Count);
 
@@ -254,6 +259,7 @@ namespace Branevan.Dialogs
             var dialog = new EncryptionDialog(files);
 
             dialog.ShowDialog();
+            dialog.Dispose();
             if (dialog.Result != ResultType.CANCEL)
             {
                 Global.MainWindow.ForceRedraw = true;

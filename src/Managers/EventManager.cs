@@ -426,7 +426,11 @@ namespace Branevan.Managers
             // server answers "0", so a failed request or any other reply resends the same event.
             // "-1" waits 250 ms before retrying, and "-2" stops the worker.
             while (!Close) {
-                if(ToBeSent.Count == 0) {
+                bool empty;
+                lock(ListLock) {
+                    empty = ToBeSent.Count == 0;
+                }
+                if(empty) {
                     // The handle starts signalled, so the first wait returns at once. Every
                     // AddEvent sets it again so the worker wakes up for new events.
                     wh.WaitOne();
@@ -436,13 +440,17 @@ namespace Branevan.Managers
                 string response = "";
                 // The event stays in the list while it is being sent, so a failure leaves it at
                 // the head for the next attempt.
-                Event e = ToBeSent.First();
+                Event e;
+                lock(ListLock) {
+                    e = ToBeSent.First();
+                }
                 
                 using (var webClient = new WebClient()) {
                     try {
                         webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                        // Only the value is URL-escaped. The key is sent as its single character.
-                        var pars = "a={0}&b={1}&c={2}&d={3}".FormatWith(APP_ID, SID, e.Key, Uri.EscapeDataString(e.Value));
+                        // The key and the value are URL-escaped, so keys such as '+' and '%' arrive
+                        // as themselves.
+                        var pars = "a={0}&b={1}&c={2}&d={3}".FormatWith(APP_ID, SID, Uri.EscapeDataString(e.Key.ToString()), Uri.EscapeDataString(e.Value));
                         response = webClient.UploadString(SERVER_INSERT, "POST", pars);
                     } catch {
                         Thread.Sleep(2000);

@@ -86,9 +86,12 @@ namespace Branevan.Managers {
 
         private void _timer_Elapsed(object sender, ElapsedEventArgs e) {
             // The old batch stays until the next AddPicture replaces it, so GetLastTransferred
-            // still returns it meanwhile.
-            Reset = true;
-            _timer.Stop();
+            // still returns it meanwhile. The lock keeps an AddPicture from starting a batch
+            // between the two lines, whose timer Stop would then cancel.
+            lock (this) {
+                Reset = true;
+                _timer.Stop();
+            }
         }
     }
 }

@@ -271,9 +271,10 @@ namespace Branevan.Models
         public void SaveChanges()
         {
             // Removes the old numbered entries before rewriting them. Otherwise, entries beyond
-            // the new device count would survive. The loop stops at the first empty alias.
+            // the new device count would survive. The loop stops at the first empty uuid, as
+            // getOldDevicesUID does, so an empty alias doesn't end it early.
             int i = 1;
-            while (userObject["device" + i + "_alias"].EmptyIfNull() != "")
+            while (userObject["device" + i + "_uuid"].EmptyIfNull() != "")
             {
                 userObject.RemoveProperty("device" + i + "_uuid");
                 userObject.RemoveProperty("device" + i + "_alias");

@@ -11,8 +11,9 @@ namespace Branevan.Utils
 			var r = File.OpenRead(filePath);
 			if (length < 0 || r.Length < length)
 			{
+				var fileLength = r.Length;
 				r.Close();
-				throw new ArgumentOutOfRangeException("length", "Should be greater than 0 and lower than filesize. Got " + length + " expected max " + r.Length);
+				throw new ArgumentOutOfRangeException("length", "Should be greater than 0 and lower than filesize. Got " + length + " expected max " + fileLength);
 			}
 
 			var ret = GetHeader(r, length);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Branevan.Managers;
 using Branevan.Models;
 using sP2PLib;
@@ -56,6 +57,21 @@ namespace Branevan.Tests
             Assert.Equal("Kitchen phone", seen[1].Alias);
             // Lists rebuilt from the index hold other instances of a device; it is removed by UID.
             Assert.True(user.Devices.Remove(seen[1]));
+        }
+
+        [Fact]
+        public void ARemovedDeviceStaysRemovedAfterADeviceWithAnEmptyAliasWasSaved()
+        {
+            User user = Session.SignUpWithPhone(out ConnectionManager phone);
+            phone.Close();
+            Device pc = user.Devices.Single(d => d.UUID == Device.HostUID);
+            pc.Alias = "";
+            user.SaveChanges();
+
+            user.RemoveDevice(user.Devices.Single(d => d != pc));
+            user.SaveChanges();
+
+            Assert.Equal(Device.HostUID, user.Authenticate().Devices.Single().UUID);
         }
     }
 }
