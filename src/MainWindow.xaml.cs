@@ -128,6 +128,9 @@ namespace Branevan
             Global.MainWindow = this;
             
             InitializeComponent();
+            // The placeholder is the localized one that LostFocus puts back.
+            _searchText = this.FindString(LocalMessages.SearchPlaceholder);
+            _searchBox.Text = _searchText;
             InitializeAnimations();
             InitializeTrayIcon();
 

@@ -117,6 +117,10 @@ namespace Branevan.Controls
             ErrorLoadingVideo.Visibility = Visibility.Hidden;
             ErrorLoadingImage.Visibility = Visibility.Hidden;
             ErrorPassword.Visibility = Visibility.Hidden;
+            // A picture still loading would show over whatever is selected after it, so it is
+            // stopped, and its spinner with it; LoadImage shows the spinner again.
+            try { LoadingThread?.Abort(); } catch { }
+            LoadingAnimation.Visibility = Visibility.Hidden;
 
             if (file == null)
             {
@@ -203,6 +207,11 @@ namespace Branevan.Controls
                                 }));
                             }
                         }
+                        catch (ThreadAbortException)
+                        {
+                            // A newer load replaced this one; its file is not this one.
+                            return;
+                        }
                         catch
                         {
                             ErrorPassword.Dispatcher.Invoke(new Action(() =>
@@ -247,8 +256,6 @@ namespace Branevan.Controls
         {
             LoadAnimationStory = this.FindResource("LoadingAnimationStoryboard") as Storyboard;
             LoadAnimationStory.Begin(this, true);
-            // A picture still loading would cover the video once done, so it is stopped too.
-            try { LoadingThread?.Abort(); } catch { }
             Video.Source = new Uri(file.Path, UriKind.Absolute);
             
             // With LoadedBehavior Manual, nothing plays until Play is called. MediaOpened hides

@@ -89,10 +89,10 @@ namespace Branevan.Sidebar
         [Obfuscation(Feature = "renaming")]
         private void _parent_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            // The show animation holds its end value; stopping it releases the 100 top margin
-            // before hiding.
-            showStory.Stop();
+            // The hide animation takes over from the show animation's 100 top margin; the show
+            // storyboard is stopped only then, as stopping it first would snap the margin back.
             hideStory.Begin();
+            showStory.Stop();
         }
 
         internal void ResetScrollElements()

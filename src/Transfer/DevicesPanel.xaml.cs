@@ -95,8 +95,8 @@ namespace Branevan.Transfer
                 foreach (Device dev in stack)
                 {
                     // Devices are matched by UID alone, so a known UID updates the shown tile and
-                    // adds no new one.
-                    var device = devicesList.FirstOrDefault((Device d) => { return d.UID == dev.UID; });
+                    // adds no new one. The list is read on the UI thread, where it is changed.
+                    var device = this._parent.Dispatcher.Invoke(new Func<Device>(() => devicesList.FirstOrDefault((Device d) => { return d.UID == dev.UID; })));
                     if (device != null)
                     {
                         this._parent.Dispatcher.Invoke(new Action(() =>
@@ -124,18 +124,18 @@ namespace Branevan.Transfer
                                 this._parent.Children.Insert(0, t);
                             else
                                 this._parent.Children.Add(t);
+                            // devicesList is updated in the same Invoke that adds the tile, so a
+                            // refresh aborted between the two can't leave a tile without its entry.
+                            if (dev.UID == Models.Device.LocalDevice.UID)
+                            {
+                                devicesList.Insert(0, dev);
+                            }
+                            else
+                              devicesList.Add(dev);
                             // The "Show" storyboard must be found in the tile's own resources, or
                             // FindResource throws.
                             t.BeginStoryboard((Storyboard)t.FindResource("Show"));
                         }));
-                        // devicesList is updated here on the worker thread, outside the Invoke
-                        // that added the tile.
-                        if (dev.UID == Models.Device.LocalDevice.UID)
-                        {
-                            devicesList.Insert(0, dev);
-                        }
-                        else
-                          devicesList.Add(dev);
                     }
 
                 }

@@ -84,8 +84,10 @@ namespace Branevan.Transfer
         void inStory_Completed(object sender, EventArgs e)
         {
             // Period -1 makes the timer fire once, 60000 ms after the slide-in ends. Its callback
-            // runs on a pool thread, hence the Dispatcher call in nowHide.
-            hideTimer = new Timer(nowHide, this, FADE_OUT_TIMEOUT, -1);
+            // runs on a pool thread, hence the Dispatcher call in nowHide. A Hide during the
+            // slide-in has already faded it out.
+            if (!IsFadingOut)
+                hideTimer = new Timer(nowHide, this, FADE_OUT_TIMEOUT, -1);
         }
 
         public void Hide()

@@ -58,9 +58,10 @@ namespace Branevan.Update
 
             updateCheckTimer.Interval = TimeSpan.FromMinutes(30).TotalMilliseconds;
 
-            webClient.DownloadStringAsync(new Uri(Path.Combine(UpdateServer, "Branevan.version")));
-
+            // Set before the download starts, which may complete before the next line.
             this.State = UpdateState.CHECKING;
+
+            webClient.DownloadStringAsync(new Uri(Path.Combine(UpdateServer, "Branevan.version")));
         }
 
         /* Update version number downloaded */
@@ -112,7 +113,16 @@ namespace Branevan.Update
 
         private bool NeedsUpdate(string currentVersion, string newVersion)
         {
-            return currentVersion.CompareTo(newVersion) < 0;
+            // Compared part by part as numbers, so v1.10 is newer than v1.9; a missing part is 0.
+            var current = Array.ConvertAll(currentVersion.TrimStart('v').Split('.'), int.Parse);
+            var offered = Array.ConvertAll(newVersion.TrimStart('v').Split('.'), int.Parse);
+            for (int i = 0; i < current.Length || i < offered.Length; i++)
+            {
+                int c = i < current.Length ? current[i] : 0, o = i < offered.Length ? offered[i] : 0;
+                if (c != o)
+                    return c < o;
+            }
+            return false;
         }
 
         #region Download stuff
