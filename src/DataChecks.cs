@@ -26,12 +26,12 @@ namespace Branevan
 			return true;
 		}
 		
-		public static bool CheckEmail(string username)
+		public static bool CheckEmail(string email)
 		{
-			if (username.Replace(" ","").Trim() == "")
+			if (email.Replace(" ","").Trim() == "")
 				return false;
 
-			if (!username.IsEmailFormat())
+			if (!email.IsEmailFormat())
 				return false;
 
 			return true;

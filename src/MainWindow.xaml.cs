@@ -35,7 +35,7 @@ namespace Branevan
     {
         #region Managers
         private FileManager fileManager = FileManager.GetFileManager();
-        private PhotoLineManager screenManager = PhotoLineManager.GetScreenManager();
+        private PhotoLineManager photoLineManager = PhotoLineManager.GetPhotoLineManager();
         #endregion
 
         private LoadDirectoryData loader;
@@ -56,16 +56,12 @@ namespace Branevan
         {
             get
             {
-                TransitionData data = null;
-
                 // The completion handlers read this while RedrawPhotosGrid replaces it. The lock
                 // makes both sides see the same instance.
                 lock (operationLock)
                 {
-                    data = _currentOperation;
+                    return _currentOperation;
                 }
-
-                return data;
             }
             set
             {
@@ -300,7 +296,7 @@ namespace Branevan
 
                 #region V - Paste
                 case Key.V:
-                    if (!ShowDevicesList && !ShowLatest && !ShowLatest && (KeyboardUtils.IsCtrlDown()))
+                    if (!ShowDevicesList && !ShowLatest && (KeyboardUtils.IsCtrlDown()))
                     {
                         handleFileOperation(ClipboardManager.Instance.GetFileOperation());
                     }
@@ -555,13 +551,13 @@ namespace Branevan
 
             // The first value is a row height in pixels; the second is how many thumbnail rows fit
             // the available height.
-            int items = screenManager.GetRowHeight(screenManager.GetAvaiableHeight(MainGrid.RowDefinitions));
-            int rows = screenManager.GetNumberOfRows(screenManager.GetAvaiableHeight(MainGrid.RowDefinitions));
+            int rowHeight = photoLineManager.GetRowHeight(photoLineManager.GetAvaiableHeight(MainGrid.RowDefinitions));
+            int rows = photoLineManager.GetNumberOfRows(photoLineManager.GetAvaiableHeight(MainGrid.RowDefinitions));
 
             Photos.RowDefinitions.Clear();
             for (int i = 0; i < rows; i++)
             {
-                Photos.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(items) });
+                Photos.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(rowHeight) });
             }
             // Creates a loader right away so later code that calls loader.Stop() always has an
             // instance. This runs during InitializeComponent, before the constructor's first
@@ -1050,7 +1046,7 @@ namespace Branevan
             ActionBar.CreateFolder.Hide.Begin();
         }
 
-        void HideLatestTransferredPhotos(bool hideGallery = true)
+        void HideLatestTransferredPhotos(bool sendGalleryEvent = true)
         {
             ShowLatest = false;
             ForceRedraw = true;
@@ -1058,7 +1054,7 @@ namespace Branevan
             _placeName.Visibility = Visibility.Hidden;
             RedrawPhotosGrid();
 
-            if (hideGallery)
+            if (sendGalleryEvent)
             {
                 EventManager.Instance.ShowGallery();
             }
@@ -1093,13 +1089,13 @@ namespace Branevan
             ActionBar.SelectionChanged();
         }
 
-        void HideDevices(bool hideGallery = true)
+        void HideDevices(bool sendGalleryEvent = true)
         {
             this.hideDevices.Begin();
             this._path.Visibility = Visibility.Visible;
             this._placeName.Visibility = Visibility.Hidden;
             ShowDevicesList = false;
-            if (hideGallery)
+            if (sendGalleryEvent)
             {
                 EventManager.Instance.ShowGallery();
             }
@@ -1145,7 +1141,7 @@ namespace Branevan
             {
                 FileOperation fileOperation = new FileOperation();
                 fileOperation.Mode = FileOperationMode.DELETE;
-                fileOperation.Paths = SelectionManager.Instance.GetAll().Select(r => r.Path).AsEnumerable().ToArray();
+                fileOperation.Paths = SelectionManager.Instance.GetAll().Select(r => r.Path).ToArray();
 
                 EventManager.Instance.Delete(fileOperation.Paths.Count());
 

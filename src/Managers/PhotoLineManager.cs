@@ -22,7 +22,7 @@ namespace Branevan.Managers
 
         private static PhotoLineManager _instance;
 
-        public static PhotoLineManager GetScreenManager()
+        public static PhotoLineManager GetPhotoLineManager()
         {
             return _instance = _instance ?? new PhotoLineManager();
         }

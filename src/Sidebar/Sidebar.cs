@@ -102,12 +102,12 @@ namespace Branevan.Sidebar
             _elements.Margin = margin;
         }
 
-        internal void ScrollElements(double p)
+        internal void ScrollElements(double horizontalOffset)
         {
             Thickness margin = _elements.Margin;
-            // Shifts the list left by twice p: p = 30 gives Left -60. While hovered, the show
+            // Shifts the list left by twice the offset: 30 gives Left -60. While hovered, the show
             // animation's margin masks this.
-            margin.Left = p * -2;
+            margin.Left = horizontalOffset * -2;
             _elements.Margin = margin;
         }
 
@@ -156,7 +156,7 @@ namespace Branevan.Sidebar
             {
                 PasswordLock._icon.Source = new BitmapImage(new Uri("pack://application:,,,/Branevan;component/Media/sidebar_locked.png"));
                 PasswordLock.Tag = "Locked";
-                PasswordLock.ToolTip = (string)FindResource("PasswordLockButtonTooltip");
+                PasswordLock.ToolTip = FindResource("PasswordLockButtonTooltip");
 
                 PasswordLock._text.Text = this.FindString(LocalMessages.PasswordNotSet);
                 PasswordLock._removePassword.Visibility = Visibility.Hidden;
@@ -165,7 +165,7 @@ namespace Branevan.Sidebar
             {
                 PasswordLock._icon.Source = new BitmapImage(new Uri("pack://application:,,,/Branevan;component/Media/sidebar_unlocked.png"));
                 PasswordLock.Tag = "Unlocked";
-                PasswordLock.ToolTip = (string)FindResource("PasswordUnLockButtonTooltip");
+                PasswordLock.ToolTip = FindResource("PasswordUnLockButtonTooltip");
 
                 PasswordLock._text.Text = this.FindString(LocalMessages.PasswordIsSet);
                 PasswordLock._removePassword.Visibility = Visibility.Visible;

@@ -125,7 +125,7 @@ namespace Branevan.Sidebar
             _removePassword = new Image();
             _removePassword.Source = new BitmapImage(new Uri("pack://application:,,,/Branevan;component/Media/x.png"));
             _removePassword.Margin = new Thickness(12, 43, 0, 0);
-            _removePassword.ToolTip = (string)FindResource("PasswordRemoveButtonTooltip");
+            _removePassword.ToolTip = FindResource("PasswordRemoveButtonTooltip");
             _removePassword.Width = 32;
             _removePassword.Height = 32;
             _removePassword.HorizontalAlignment = HorizontalAlignment.Left;
