@@ -125,28 +125,28 @@ namespace Branevan.Notifications
         {
             add
             {
-                NotificationBar.OnHideCompleted completed;
-                NotificationBar.OnHideCompleted hideCompleteEvent = this.HideCompleteEvent;
+                NotificationBar.OnHideCompleted original;
+                NotificationBar.OnHideCompleted current = this.HideCompleteEvent;
                 // Retry until no other thread replaced the delegate between the read and the swap.
                 do
                 {
-                    completed = hideCompleteEvent;
-                    NotificationBar.OnHideCompleted onHideCompleted = (NotificationBar.OnHideCompleted) Delegate.Combine(completed, value);
-                    hideCompleteEvent = System.Threading.Interlocked.CompareExchange<NotificationBar.OnHideCompleted>(ref this.HideCompleteEvent, onHideCompleted, completed);
+                    original = current;
+                    NotificationBar.OnHideCompleted combined = (NotificationBar.OnHideCompleted) Delegate.Combine(original, value);
+                    current = System.Threading.Interlocked.CompareExchange<NotificationBar.OnHideCompleted>(ref this.HideCompleteEvent, combined, original);
                 }
-                while (hideCompleteEvent != completed);
+                while (current != original);
             }
             remove
             {
-                NotificationBar.OnHideCompleted completed;
-                NotificationBar.OnHideCompleted hideCompleteEvent = this.HideCompleteEvent;
+                NotificationBar.OnHideCompleted original;
+                NotificationBar.OnHideCompleted current = this.HideCompleteEvent;
                 do
                 {
-                    completed = hideCompleteEvent;
-                    NotificationBar.OnHideCompleted onHideCompleted = (NotificationBar.OnHideCompleted) Delegate.Remove(completed, value);
-                    hideCompleteEvent = System.Threading.Interlocked.CompareExchange<NotificationBar.OnHideCompleted>(ref this.HideCompleteEvent, onHideCompleted, completed);
+                    original = current;
+                    NotificationBar.OnHideCompleted remaining = (NotificationBar.OnHideCompleted) Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange<NotificationBar.OnHideCompleted>(ref this.HideCompleteEvent, remaining, original);
                 }
-                while (hideCompleteEvent != completed);
+                while (current != original);
             }
         }
 

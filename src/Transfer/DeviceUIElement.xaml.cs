@@ -247,9 +247,9 @@ namespace Branevan.Transfer
                 {
                     DeviceBackground.Source = ImageUtils.GetBitmapImage(path, 0, 0);
                 }
-                catch (Exception ee)
+                catch (Exception ex)
                 {
-                    Managers.EventManager.Instance.Error("Wallpaper loaded", ee);
+                    Managers.EventManager.Instance.Error("Wallpaper loaded", ex);
                     DeviceBackground.Source = new BitmapImage(new Uri("../Media/device.background.online.jpg", UriKind.Relative));
                 }
             }

@@ -91,8 +91,8 @@ namespace Branevan.Transfer
                     }));
                 }
 
-                var stack = list as List<Device>;
-                foreach (Device dev in stack)
+                var devices = list as List<Device>;
+                foreach (Device dev in devices)
                 {
                     // Devices are matched by UID alone, so a known UID updates the shown tile and
                     // adds no new one. The list is read on the UI thread, where it is changed.
@@ -101,11 +101,11 @@ namespace Branevan.Transfer
                     {
                         this._parent.Dispatcher.Invoke(new Action(() =>
                         {
-                            foreach (DeviceUIElement de in _parent.Children)
+                            foreach (DeviceUIElement tile in _parent.Children)
                             {
-                                if (de.Device.UID == dev.UID)
+                                if (tile.Device.UID == dev.UID)
                                 {
-                                    de.Device = dev;
+                                    tile.Device = dev;
                                     break;
                                 }
                             }
@@ -117,13 +117,13 @@ namespace Branevan.Transfer
                         // so every tile change is marshalled with a blocking Invoke.
                         this._parent.Dispatcher.Invoke(new Action(() =>
                         {
-                            var t = new DeviceUIElement(dev);
+                            var tile = new DeviceUIElement(dev);
                             // The local device always goes to index 0 so it shows first, in both
                             // the tiles and devicesList.
                             if (dev.UID == Models.Device.LocalDevice.UID)
-                                this._parent.Children.Insert(0, t);
+                                this._parent.Children.Insert(0, tile);
                             else
-                                this._parent.Children.Add(t);
+                                this._parent.Children.Add(tile);
                             // devicesList is updated in the same Invoke that adds the tile, so a
                             // refresh aborted between the two can't leave a tile without its entry.
                             if (dev.UID == Models.Device.LocalDevice.UID)
@@ -134,7 +134,7 @@ namespace Branevan.Transfer
                               devicesList.Add(dev);
                             // The "Show" storyboard must be found in the tile's own resources, or
                             // FindResource throws.
-                            t.BeginStoryboard((Storyboard)t.FindResource("Show"));
+                            tile.BeginStoryboard((Storyboard)tile.FindResource("Show"));
                         }));
                     }
 

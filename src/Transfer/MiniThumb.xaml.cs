@@ -83,11 +83,11 @@ namespace Branevan.Transfer
 
         void inStory_Completed(object sender, EventArgs e)
         {
-            // Period -1 makes the timer fire once, 60000 ms after the slide-in ends. Its callback
+            // An infinite period makes the timer fire once, 60000 ms after the slide-in ends. Its callback
             // runs on a pool thread, hence the Dispatcher call in nowHide. A Hide during the
             // slide-in has already faded it out.
             if (!IsFadingOut)
-                hideTimer = new Timer(nowHide, this, FADE_OUT_TIMEOUT, -1);
+                hideTimer = new Timer(nowHide, this, FADE_OUT_TIMEOUT, Timeout.Infinite);
         }
 
         public void Hide()
@@ -98,7 +98,7 @@ namespace Branevan.Transfer
 
             // Stops the pending one-shot timer so it cannot start the fade again.
             if (hideTimer != null)
-                hideTimer.Change(-1, -1);
+                hideTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
             nowHide(this);
         }

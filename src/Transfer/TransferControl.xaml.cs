@@ -104,7 +104,7 @@ namespace Branevan.Transfer
             InitializeComponent();
 
             Device.TransferringStateChanged += Device_onTransferringStateChanged;
-            LatestTransferredManager.Instance.onPictureAdded += LastTransferredManager_onPictureAdded;
+            LatestTransferredManager.Instance.onPictureAdded += LatestTransferredManager_onPictureAdded;
             tryReconnectTimer.Elapsed += TryReconnect;
             // The first attempt runs right away instead of waiting one 15-second interval. Later
             // attempts come from the timer.
@@ -475,14 +475,14 @@ namespace Branevan.Transfer
             Global.MainWindow.RefreshDevices();
         }
 
-        private void ConnectionManager_onPeerStateChanged(Peer Peer, uint State)
+        private void ConnectionManager_onPeerStateChanged(Peer Peer, uint state)
         {
             try
             {
                 Device device = User.LocalUser.Devices.First(d => d.Peer != null && d.Peer.UID == Peer.UID);
 
                 // A state of 0 is treated as offline. Any other value rebinds the peer as online.
-                if (State == 0)
+                if (state == 0)
                 {
                     EventManager.Instance.DeviceOffline(device.UUID);
                     device.DestroyDevicePeer();
@@ -507,10 +507,10 @@ namespace Branevan.Transfer
                 // First throws when no device has this uuid, and the outer catch then drops the
                 // transfer without starting it.
                 Device device = User.LocalUser.Devices.First(d => d.UUID == Peer["uuid"].ToString());
-                VObject obj = null;
+                VObject deviceObject = null;
                 try
                 {
-                    obj = SP2PManager.Instance.VNIndexManager.QueryObjects("UID:\"" + device.UID + "\"").FirstOrDefault();
+                    deviceObject = SP2PManager.Instance.VNIndexManager.QueryObjects("UID:\"" + device.UID + "\"").FirstOrDefault();
                 }
                 catch
                 {
@@ -519,8 +519,8 @@ namespace Branevan.Transfer
 
                 // The device object is refreshed from the index when found, and the transfer still
                 // starts if the lookup failed.
-                if (obj != null)
-                    device.SetObject(obj);
+                if (deviceObject != null)
+                    device.SetObject(deviceObject);
 
                 device.Peer = Peer;
                 device.StartTransfer(Peer, TransactionUID);
@@ -573,7 +573,7 @@ namespace Branevan.Transfer
                 }));
         }
 
-        private void LastTransferredManager_onPictureAdded(object sender, PictureAddedEventArgs e)
+        private void LatestTransferredManager_onPictureAdded(object sender, PictureAddedEventArgs e)
         {
             this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -692,15 +692,15 @@ namespace Branevan.Transfer
         /// <summary>
         /// Creates a branevan account.
         /// </summary>
-        /// <param name="obj">UserCredentials</param>
-        private void CreateAccount(object obj)
+        /// <param name="credentials">UserCredentials</param>
+        private void CreateAccount(object credentials)
         {
-            if (!(obj is UserCredentials))
+            if (!(credentials is UserCredentials))
                 return;
 
             StartLoading(this.FindString(LocalMessages.CreatingUserAccount));
 
-            UserCredentials data = obj as UserCredentials;
+            UserCredentials data = credentials as UserCredentials;
 
             #region Creating User Account
             try
@@ -833,15 +833,15 @@ namespace Branevan.Transfer
         /// <summary>
         /// Signs in the branevan user.
         /// </summary>
-        /// <param name="obj">UserCredentials</param>
-        private void SignIn(object obj)
+        /// <param name="credentials">UserCredentials</param>
+        private void SignIn(object credentials)
         {
-            if (!(obj is UserCredentials))
+            if (!(credentials is UserCredentials))
                 return;
 
             StartLoading((string)this.FindResource(LocalMessages.SigningIn));
 
-            UserCredentials data = obj as UserCredentials;
+            UserCredentials data = credentials as UserCredentials;
 
             #region Sign in User
             try
@@ -1027,7 +1027,7 @@ namespace Branevan.Transfer
 
                 // LocalUser is cleared first so handlers see the signed-out state at once. The
                 // server logout then finishes on a background thread.
-                Thread t = new Thread(() => { User lu = User.LocalUser; User.LocalUser = null; lu.Logout(); });
+                Thread t = new Thread(() => { User user = User.LocalUser; User.LocalUser = null; user.Logout(); });
                 t.IsBackground = true;
                 t.Start();
 
@@ -1069,15 +1069,15 @@ namespace Branevan.Transfer
         /// Marshals itself onto the UI thread, so any thread may call it. Panels are matched by
         /// Uid.
         /// </summary>
-        private void ShowPanel(Grid n)
+        private void ShowPanel(Grid panel)
         {
             if (!this.Dispatcher.CheckAccess())
             {
-                this.Dispatcher.Invoke(new Action(() => { ShowPanel(n); }));
+                this.Dispatcher.Invoke(new Action(() => { ShowPanel(panel); }));
                 return;
             }
 
-            if (n.Uid == LoadingPanel.Uid)
+            if (panel.Uid == LoadingPanel.Uid)
             {
                 StatusPanel.Visibility = Visibility.Collapsed;
                 SignInPanel.Visibility = Visibility.Collapsed;
@@ -1085,7 +1085,7 @@ namespace Branevan.Transfer
                 LoadingPanel.Visibility = Visibility.Visible;
                 ServerUnreachable.Visibility = Visibility.Hidden;
             }
-            else if (n.Uid == SignInPanel.Uid)
+            else if (panel.Uid == SignInPanel.Uid)
             {
                 StatusPanel.Visibility = Visibility.Collapsed;
                 NoDeviceFoundPanel.Visibility = Visibility.Collapsed;
@@ -1093,7 +1093,7 @@ namespace Branevan.Transfer
                 SignInPanel.Visibility = Visibility.Visible;
                 ServerUnreachable.Visibility = Visibility.Hidden;
             }
-            else if (n.Uid == StatusPanel.Uid)
+            else if (panel.Uid == StatusPanel.Uid)
             {
                 SignInPanel.Visibility = Visibility.Collapsed;
                 NoDeviceFoundPanel.Visibility = Visibility.Collapsed;
@@ -1101,7 +1101,7 @@ namespace Branevan.Transfer
                 StatusPanel.Visibility = Visibility.Visible;
                 ServerUnreachable.Visibility = Visibility.Hidden;
             }
-            else if (n.Uid == ServerUnreachable.Uid)
+            else if (panel.Uid == ServerUnreachable.Uid)
             {
                 // The unreachable panel hides the others with Hidden rather than Collapsed.
                 ServerUnreachable.Visibility = Visibility.Visible;
@@ -1110,7 +1110,7 @@ namespace Branevan.Transfer
                 LoadingPanel.Visibility = Visibility.Hidden;
                 StatusPanel.Visibility = Visibility.Hidden;
             }
-            else if(n.Uid == NoDeviceFoundPanel.Uid)
+            else if(panel.Uid == NoDeviceFoundPanel.Uid)
             {
                 // Only makes this panel visible and leaves the others as they are, so it overlays
                 // the current panel.
