@@ -28,7 +28,7 @@ namespace Branevan.Managers
             EventManager.Instance.Copy(elements.Count());
             System.Collections.Specialized.StringCollection clipboardData =
                 new System.Collections.Specialized.StringCollection();
-            clipboardData.AddRange(elements.Select(r => r.Path).AsEnumerable().ToArray());
+            clipboardData.AddRange(elements.Select(r => r.Path).ToArray());
 
             MemoryStream m_stream = new MemoryStream();
             m_stream.Write(COPY_EFFECT, 0, COPY_EFFECT.Length);
@@ -61,7 +61,7 @@ namespace Branevan.Managers
             EventManager.Instance.Cut(elements.Count());
             System.Collections.Specialized.StringCollection clipboardData =
                 new System.Collections.Specialized.StringCollection();
-            clipboardData.AddRange(elements.Select(r => r.Path).AsEnumerable().ToArray());
+            clipboardData.AddRange(elements.Select(r => r.Path).ToArray());
 
             MemoryStream m_stream = new MemoryStream();
             m_stream.Write(MOVE_EFFECT, 0, MOVE_EFFECT.Length);

@@ -112,9 +112,9 @@ namespace Branevan.Managers
             AddEvent('o');
         }
 
-        public void PhotosReceived(int i)
+        public void PhotosReceived(int count)
         {
-            AddEvent('N', i.ToString());
+            AddEvent('N', count.ToString());
         }
 
         public void SignIn()
@@ -160,14 +160,14 @@ namespace Branevan.Managers
             AddEvent('+');
         }
 
-        public void Encrypt(int i)
+        public void Encrypt(int count)
         {
-            AddEvent('u', i.ToString());
+            AddEvent('u', count.ToString());
         }
 
-        public void Decrypt(int i)
+        public void Decrypt(int count)
         {
-            AddEvent('v', i.ToString());
+            AddEvent('v', count.ToString());
         }
 
         public void PasswordSet()
@@ -208,28 +208,28 @@ namespace Branevan.Managers
             AddEvent('q');
         }
 
-        public void ShowPictures(int i)
+        public void ShowPictures(int count)
         {
-            AddEvent('C', i.ToString());
+            AddEvent('C', count.ToString());
         }
 
-        public void Copy(int i)
+        public void Copy(int count)
         {
-            AddEvent('D', i.ToString());
+            AddEvent('D', count.ToString());
         }
 
-        public void Cut(int i)
+        public void Cut(int count)
         {
-            AddEvent('E', i.ToString());
+            AddEvent('E', count.ToString());
         }
 
-        public void Delete(int i){
-            AddEvent('F', i.ToString());
+        public void Delete(int count){
+            AddEvent('F', count.ToString());
         }
 
-        public void Paste(int i)
+        public void Paste(int count)
         {
-            AddEvent('M', i.ToString());
+            AddEvent('M', count.ToString());
         }
 
         public void Rename()
@@ -345,10 +345,10 @@ namespace Branevan.Managers
             try {
                 using (WebClient wc = new WebClient()) {
                     string IP = SP2PManager.Instance.LocalPeer.PublicEP.Address.ToString();
-                    var json = wc.DownloadString(SERVER_LOCATION.FormatWith(IP));
+                    var reply = wc.DownloadString(SERVER_LOCATION.FormatWith(IP));
                     // The reply is read as "name=value" lines matched by prefix. Each matching
                     // line overwrites the earlier value, so the last match wins.
-                    string[] valuePairs = json.Split('\n');
+                    string[] valuePairs = reply.Split('\n');
                     foreach (string s in valuePairs) {
                         if(s.StartsWith("country")) {
                             Country = s.Split('=')[1].Trim();
@@ -408,7 +408,7 @@ namespace Branevan.Managers
                             APP_ID,
                             "WINDOWS",
                             Device.HostUID,
-                            ((App)App.Instance).FindString("Version").Replace("v", ""),
+                            App.Instance.FindString("Version").Replace("v", ""),
                             "Windows");
                         SID = webClient.UploadString(SERVER_SESSION, "POST", pars);
                         

@@ -19,25 +19,25 @@ namespace Branevan.Managers {
 
         public event OnPictureAdded onPictureAdded {
             add {
-                OnPictureAdded onPictureAdded2;
-                OnPictureAdded onPictureAdded3 = _onPictureAddedHandlers;
+                OnPictureAdded original;
+                OnPictureAdded current = _onPictureAddedHandlers;
                 do {
-                    onPictureAdded2 = onPictureAdded3;
-                    OnPictureAdded value2 = (OnPictureAdded)Delegate.Combine(onPictureAdded2, value);
+                    original = current;
+                    OnPictureAdded combined = (OnPictureAdded)Delegate.Combine(original, value);
                     // Swaps in the combined handler list only if no other thread changed it since
                     // it was read. Otherwise it retries with the newer list.
-                    onPictureAdded3 = System.Threading.Interlocked.CompareExchange<OnPictureAdded>(ref _onPictureAddedHandlers, value2, onPictureAdded2);
-                } while ((object)onPictureAdded3 != onPictureAdded2);
+                    current = System.Threading.Interlocked.CompareExchange<OnPictureAdded>(ref _onPictureAddedHandlers, combined, original);
+                } while ((object)current != original);
             }
             remove {
-                OnPictureAdded onPictureAdded2;
-                OnPictureAdded onPictureAdded3 = _onPictureAddedHandlers;
+                OnPictureAdded original;
+                OnPictureAdded current = _onPictureAddedHandlers;
                 do {
-                    onPictureAdded2 = onPictureAdded3;
-                    OnPictureAdded value2 = (OnPictureAdded)Delegate.Remove(onPictureAdded2, value);
-                    onPictureAdded3 = System.Threading.Interlocked.CompareExchange<OnPictureAdded>(ref _onPictureAddedHandlers, value2, onPictureAdded2);
+                    original = current;
+                    OnPictureAdded remaining = (OnPictureAdded)Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange<OnPictureAdded>(ref _onPictureAddedHandlers, remaining, original);
                 }
-                while ((object)onPictureAdded3 != onPictureAdded2);
+                while ((object)current != original);
             }
         }
         public delegate void OnPictureAdded(object sender, PictureAddedEventArgs e);

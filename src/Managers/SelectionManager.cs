@@ -164,7 +164,7 @@ namespace Branevan.Managers
             if (!KeyboardUtils.IsCtrlDown())
                 Clear(false);
 
-            bool selection = false;
+            bool inRange = false;
             ISelectable element = null;
 
             // Walks the controls in display order. Selection starts at whichever endpoint comes
@@ -176,7 +176,7 @@ namespace Branevan.Managers
 
                 element = (ISelectable)item;
 
-                if (selection)
+                if (inRange)
                 {
                     Add(element, false);
 
@@ -190,7 +190,7 @@ namespace Branevan.Managers
 
                 if (element.Path == from.Path || element.Path == to.Path)
                 {
-                    selection = true;
+                    inRange = true;
 
                     Add(element, false);
 

@@ -90,10 +90,10 @@ namespace Branevan.Managers
             ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_DisplayConfiguration");
             string gpu = "";
             try {
-                foreach (ManagementObject obj in managementObjectSearcher.Get()) {
+                foreach (ManagementObject configuration in managementObjectSearcher.Get()) {
                     // Only the first Description of each display configuration is appended, again
                     // with no separator between adapters.
-                    foreach (PropertyData propertyData in obj.Properties) {
+                    foreach (PropertyData propertyData in configuration.Properties) {
                         if (propertyData.Name == "Description") {
                             gpu += propertyData.Value.ToString();
                             break;

@@ -310,11 +310,11 @@ namespace Branevan.Managers
         {
             try
             {
-                var passUTF8 = password.Select(r => (byte)r).ToArray();
+                var passwordBytes = password.Select(r => (byte)r).ToArray();
                 var key = Device.HostUID.GetSHA256();
 				var IV  = new byte[16];
 				Array.Copy(key, IV, IV.Length);
-				var enc = AESManager.Instance.Encrypt(passUTF8, key, IV);
+				var enc = AESManager.Instance.Encrypt(passwordBytes, key, IV);
                 this["Password"] = Convert.ToBase64String(enc);
             }
             catch 

@@ -26,13 +26,11 @@ namespace Branevan.Utils
 
         public byte[] Encrypt(byte[] data)
         {
-            byte[] result = encryptor.TransformFinalBlock(data, 0, data.Length);
-            return result;
+            return encryptor.TransformFinalBlock(data, 0, data.Length);
         }
         public byte[] Decrypt(byte[] data)
         {
-            byte[] result = decryptor.TransformFinalBlock(data, 0, data.Length);
-            return result;
+            return decryptor.TransformFinalBlock(data, 0, data.Length);
         }
         public void Dispose()
         {
