@@ -38,7 +38,7 @@ namespace Branevan.Models
             Received = received;
             // Gives a value from 0 to 100; for example, 512 of 2048 gives 25.0. A zero total does
             // not throw here: the division is floating point, so the result is NaN or infinity.
-            Percentage = (double)received / (double)total * 100.0;
+            Percentage = (double)received / total * 100.0;
         }
 
         public long Total { get; set; }

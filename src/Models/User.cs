@@ -158,14 +158,14 @@ namespace Branevan.Models
 
         public string GetDevicesJsonList()
         {
-            var fr = Devices.Select(d => "\"" + d.UID + "\"").ToArray();
-            return "[{0}]".FormatWith(string.Join(",", fr));
+            var quoted = Devices.Select(d => "\"" + d.UID + "\"").ToArray();
+            return "[{0}]".FormatWith(string.Join(",", quoted));
         }
 
         internal string GetDevicesUUIDJsonList()
         {
-            var fr = Devices.Select(d => "\"" + d.UUID + "\"").ToArray();
-            return "[{0}]".FormatWith(string.Join(",", fr));
+            var quoted = Devices.Select(d => "\"" + d.UUID + "\"").ToArray();
+            return "[{0}]".FormatWith(string.Join(",", quoted));
         }
 
         private void getDevices()
@@ -175,17 +175,17 @@ namespace Branevan.Models
             var oldDevicesUID = getOldDevicesUID();
             var newDevicesUID = getNewVersionDevices();
 
-            List<VObject> newVNet = new List<VObject>();
-            List<VObject> oldVNet = new List<VObject>();
-            // Each query is skipped when its list is empty. newVNet holds the matches by
-            // device_uuid and oldVNet the matches by UID. Both are merged below, so their order
+            List<VObject> uuidMatches = new List<VObject>();
+            List<VObject> uidMatches = new List<VObject>();
+            // Each query is skipped when its list is empty. uuidMatches holds the matches by
+            // device_uuid and uidMatches the matches by UID. Both are merged below, so their order
             // does not matter.
             if (oldDevicesUID.Count > 0)
-                 newVNet = SP2PManager.Instance.VNIndexManager.QueryObjects("\"Properties.device_uuid\":{$in: " + converToJson(oldDevicesUID) + "}", 0, 0, null, null).ToList();
+                 uuidMatches = SP2PManager.Instance.VNIndexManager.QueryObjects("\"Properties.device_uuid\":{$in: " + converToJson(oldDevicesUID) + "}", 0, 0, null, null).ToList();
             if (newDevicesUID.Count > 0)
-                oldVNet = SP2PManager.Instance.VNIndexManager.QueryObjects("\"UID\":{$in: " + converToJson(newDevicesUID) + "}", 0, 0, null, null).ToList();
+                uidMatches = SP2PManager.Instance.VNIndexManager.QueryObjects("\"UID\":{$in: " + converToJson(newDevicesUID) + "}", 0, 0, null, null).ToList();
             _devices = new List<Device>();
-            foreach (VObject devVO in newVNet.Union(oldVNet))
+            foreach (VObject devVO in uuidMatches.Union(uidMatches))
             {
                 // Skips a device already added under the same UID or device_uuid. Also skips any
                 // device whose Username differs from this user's.
@@ -213,16 +213,14 @@ namespace Branevan.Models
             // a JSON parser; for example, ["a", "b"] gives a and b. A missing value gives an empty
             // list. A value containing a comma, bracket or space would be split or altered.
             var jsonDev = userObject["devices"].EmptyIfNull().Replace("[", "").Replace("]", "").Replace(" ", "").Split(',');
-            var devList = jsonDev.Where(d => d.Trim() != "").Select(d => d.Replace("\"", "")).ToList();
-            return devList;
+            return jsonDev.Where(d => d.Trim() != "").Select(d => d.Replace("\"", "")).ToList();
 
         }
 
-        private string converToJson(List<string> l)
+        private string converToJson(List<string> values)
         {
-            var fr = l.Select(s => "\"" + escapeQueryValue(s) + "\"").ToArray();
-            var d = "[{0}]".FormatWith(string.Join(",", fr));
-            return d;
+            var quoted = values.Select(s => "\"" + escapeQueryValue(s) + "\"").ToArray();
+            return "[{0}]".FormatWith(string.Join(",", quoted));
         }
 
         /// <summary>
@@ -410,13 +408,13 @@ namespace Branevan.Models
             catch (Exception ex) { EventManager.Instance.Error("Logout user", ex); }
         }
 
-        public void SendDeviceChanged( byte[] UID )
+        public void SendDeviceChanged( byte[] uid )
         {
             // A failure on one device is logged, and the loop moves on to the rest.
             foreach (Device device in Devices)
                 try
                 {
-                    device.SendDeviceChanged(UID);
+                    device.SendDeviceChanged(uid);
                 }
                 catch (Exception ex) { EventManager.Instance.Error("Send Device Changed", ex); }
         }
