@@ -354,9 +354,9 @@ namespace Branevan.Controls
 
         public void Pause()
         {
-            // A due time of -1 halts the timer, so position reports stop while paused. Pause then
+            // An infinite due time halts the timer, so position reports stop while paused. Pause then
             // sends one last report itself.
-            positionChangedTimer.Change(-1, TIMER_POSITION_PERIOD);
+            positionChangedTimer.Change(Timeout.Infinite, TIMER_POSITION_PERIOD);
             if (!IsVideo)
                 return;
             Video.Pause();
@@ -368,7 +368,7 @@ namespace Branevan.Controls
 
         public void Stop()
         {
-            positionChangedTimer.Change(-1, TIMER_POSITION_PERIOD);
+            positionChangedTimer.Change(Timeout.Infinite, TIMER_POSITION_PERIOD);
             if (!IsVideo)
                 return;
             Video.Stop();

@@ -98,7 +98,7 @@ namespace Branevan.Dialogs
                             Progress.Dispatcher.Invoke(new Action(delegate
                             {
                                 // Percentage of files handled, e.g. 3 of 8 gives 37.5.
-                                Progress.Value = (double)i / (double)files.Count * 100;
+                                Progress.Value = (double)i / files.Count * 100;
                             }));
                         continue;
                     }
@@ -123,7 +123,7 @@ namespace Branevan.Dialogs
                     if (files.Count > 0)
                         Progress.Dispatcher.Invoke(new Action(delegate
                         {
-                            Progress.Value = (double)i / (double)files.Count * 100;
+                            Progress.Value = (double)i / files.Count * 100;
                         }));
                     continue;
                 }

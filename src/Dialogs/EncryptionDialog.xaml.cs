@@ -10,8 +10,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using fm = Branevan.Managers.FileManager;
-using em = Branevan.Managers.EventManager;
+using EventManager = Branevan.Managers.EventManager;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -37,7 +36,7 @@ namespace Branevan.Dialogs
         private ResultType _result;
         protected Thread operationThread;
 
-        private FolderBrowserDialog dialog;
+        private FolderBrowserDialog folderBrowser;
         protected List<FileData> files;
 
         public ResultType Result
@@ -58,7 +57,7 @@ namespace Branevan.Dialogs
             // Load the xaml file and all the children
             InitializeComponent();
 
-            dialog = new FolderBrowserDialog();
+            folderBrowser = new FolderBrowserDialog();
 
             // One to four files get dedicated titles. Any other count, including zero, uses the
             // formatted title.
@@ -91,50 +90,50 @@ namespace Branevan.Dialogs
         /// </summary>
         private void encryptFiles(object args)
         {
-            var a = args as EncryptThreadArguments;
+            var arguments = args as EncryptThreadArguments;
 
-            var store = AESManager.Instance;
-            store.SetPassword(a.Password);
+            var aes = AESManager.Instance;
+            aes.SetPassword(arguments.Password);
 
             int count = 0;
             try
             {
-                foreach (var file in a.Files)
+                foreach (var file in arguments.Files)
                 {
 
-                    byte[] data = store.EncryptBranevanPrivate(File.ReadAllBytes(file.Path));
+                    byte[] data = aes.EncryptBranevanPrivate(File.ReadAllBytes(file.Path));
                     // Swaps the last extension for ".fjpg": "a.b.png" becomes "a.b.fjpg", and a name
                     // with no dot gets it added.
                     var name = Path.GetFileNameWithoutExtension(file.Name) + ".fjpg";
 
-                    string destination = Path.Combine(a.Destination, name);
+                    string destination = Path.Combine(arguments.Destination, name);
 
-                    if ( !a.Overwrite )
+                    if ( !arguments.Overwrite )
                     {
-                        destination = fm.Instance.FindNextAvaiableFileName(name, a.Destination);
+                        destination = FileManager.Instance.FindNextAvaiableFileName(name, arguments.Destination);
                     }
 
                     // The original is deleted only after its encrypted copy has been written, so a
                     // failed write leaves the source file in place.
                     File.WriteAllBytes(destination, data);
-                    if (a.Delete)
+                    if (arguments.Delete)
                     {
                         File.Delete(file.Path);
                     }
 
                     count++;
                     if (files.Count > 0)
-                        Progress.Dispatcher.Invoke(new Action(()=>Progress.Value = (double)count / (double)files.Count * 100));
+                        Progress.Dispatcher.Invoke(new Action(()=>Progress.Value = (double)count / files.Count * 100));
                 }
             }
             finally
             {
                 // AESManager is a shared instance, so it is switched back to the application
                 // password once this batch ends, done, failed or cancelled.
-                store.SetPassword(Global.Password);
+                aes.SetPassword(Global.Password);
             }
 
-            em.Instance.Encrypt(a.Files.Count);
+            EventManager.Instance.Encrypt(arguments.Files.Count);
 
             // Invoke blocks the worker until the info dialog is dismissed and the window closes.
             this.Dispatcher.Invoke(new Action(()=>
@@ -200,14 +199,14 @@ namespace Branevan.Dialogs
         {
             // An empty path means the browser has not been used yet, so it opens at the current
             // folder.
-            if (dialog.SelectedPath == "")
-                dialog.SelectedPath = Global.CurrentPath;
+            if (folderBrowser.SelectedPath == "")
+                folderBrowser.SelectedPath = Global.CurrentPath;
 
-            var result = dialog.ShowDialog();
+            var result = folderBrowser.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 // retrieve path from selected directory
-                _selectedFolder.Content = dialog.SelectedPath;
+                _selectedFolder.Content = folderBrowser.SelectedPath;
             }
         }
 
@@ -275,7 +274,7 @@ namespace Branevan.Dialogs
         protected virtual void Dispose(bool disposing)
         {
             // Only the folder browser holds resources to release.
-            dialog.Dispose();
+            folderBrowser.Dispose();
         }
 
         public void Dispose()
